@@ -49,6 +49,9 @@ namespace KNmHReliBD.Tests
             Assert.Equal("Usuario no informado", lStError);
             Assert.Equal(0, lReli.ProgramLogin(new object[] { "ana" }, out lDataOUT, out lStError));
             Assert.Equal(new object[] { "ana" }, lDataOUT);
+            this.g_host.Abort();
+            Assert.Equal(1, lReli.ProgramLogin(new object[] { "ana" }, out lDataOUT, out lStError));
+            Assert.NotEqual("", lStError);
         }
 
         [Fact]
