@@ -9,7 +9,7 @@ namespace KNmHReliBD
     [Guid("A6DFBD94-4283-4280-B65E-D14F6DD0389A")]
     public interface IKNmHReli
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStServicio);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

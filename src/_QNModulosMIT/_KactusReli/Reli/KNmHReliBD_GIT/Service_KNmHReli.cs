@@ -14,7 +14,7 @@ namespace KNmHReliBD
 
         ServiceReference.IReliServiceWcf com;
         object g_data_in, g_data_out;
-        string g_Txterror, g_valueA, g_valueB;
+        string g_Txterror, g_Servidor, g_Servicio;
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public KNmHReli()
@@ -23,16 +23,16 @@ namespace KNmHReliBD
 
         private void InicializaServer()
         {
-            this.Set_Appserver(this.g_valueA, this.g_valueB);
+            this.Set_Appserver(this.g_Servidor, this.g_Servicio);
             if (this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1)
                 throw new System.Runtime.InteropServices.COMException(this.g_Txterror);
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStServicio)
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
-            ServiceWrapper<ServiceReference.IReliServiceWcf> service = new ServiceWrapper<ServiceReference.IReliServiceWcf>(valueA, valueB);
+            this.g_Servidor = pStServidor;
+            this.g_Servicio = pStServicio;
+            ServiceWrapper<ServiceReference.IReliServiceWcf> service = new ServiceWrapper<ServiceReference.IReliServiceWcf>(pStServidor, pStServicio);
             com = service.Channel;
         }
 
