@@ -424,9 +424,7 @@ namespace KNmHReliBD
             try
             {
                 object[] lDataIN = ((object[])(pDataIN));
-                int lRet = this.com.GenerarRMT(lDataIN);
-
-                return lRet;
+                return this.com.GenerarRMT(lDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -528,7 +526,7 @@ namespace KNmHReliBD
                 }
                 else
                 {
-                    ((System.ServiceModel.ICommunicationObject)(((System.ServiceModel.IClientChannel)(this.com)))).Close();
+                    ((System.ServiceModel.IClientChannel)(this.com)).Close();
                 }
             }
         }
